@@ -87,10 +87,10 @@ namespace Tests
       Assert.Equal(new byte[] { 1, 2, 3 }, servidor.AS_GetRecords("Registros", -1, out cantidad, 0, null, ref parametros, ref propietario));
       Assert.Equal(2, cantidad);
       Assert.Equal("'' ['']", propietario);
-      Assert.Equal("", parametros);
       parametros = 5;
       servidor.AS_GetRecords("Registros", -1, out cantidad, 0, "SELECT", ref parametros, ref propietario);
       Assert.Equal("'SELECT' [5]", propietario);
+      Assert.Equal("", parametros);
       parametros = new object[] { "a", 7 };
       servidor.AS_GetRecords("Registros", -1, out cantidad, 0, "SELECT", ref parametros, ref propietario);
       Assert.Equal("'SELECT' ['a', 7]", propietario);
