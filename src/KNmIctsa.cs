@@ -17,8 +17,8 @@ namespace KNmIctsaBD
   public class KNmIctsa : IKNmIctsa, Midas.IAppServer, IDisposable
   {
     /// <summary>
-    /// The channel is created by Set_Appserver and is replaced with a new one each time the server
-    /// is re-initialised.
+    /// The channel is created by Set_Appserver and is replaced with a new one, the old one aborted,
+    /// each time the server is re-initialised.
     /// </summary>
     private IAppServerService com;
     /// <summary>
@@ -45,12 +45,13 @@ namespace KNmIctsaBD
     /// <summary>
     /// Rebuilds the channel from the cached endpoint values and replays the last login. It must not
     /// run before ProgramLogin has succeeded once, because g_data_in would still be null. A login
-    /// result of 1 counts as failure and its error text is raised.
+    /// result of 1, or a connection failure (0 with p_data_out set to 0), counts as failure and its
+    /// error text is raised.
     /// </summary>
     private void InicializaServer()
     {
       Set_Appserver(g_valueA, g_valueB);
-      if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+      if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
       {
         throw new COMException(g_Txterror);
       }
@@ -336,6 +337,10 @@ namespace KNmIctsaBD
     {
       g_valueA = valueA;
       g_valueB = valueB;
+      if (com != null)
+      {
+        ((IClientChannel)com).Abort();
+      }
       com = new KactusDiscovery.ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
     }
 
