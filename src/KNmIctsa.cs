@@ -33,8 +33,8 @@ namespace KNmIctsaBD
     private object g_data_in;
     private object g_data_out;
     private string g_Txterror;
-    private string g_valueA;
-    private string g_valueB;
+    private string g_servidor;
+    private string g_servicio;
 
     public KNmIctsa()
     {
@@ -50,7 +50,7 @@ namespace KNmIctsaBD
     /// </summary>
     private void InicializaServer()
     {
-      Set_Appserver(g_valueA, g_valueB);
+      Set_Appserver(g_servidor, g_servicio);
       if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
       {
         throw new COMException(g_Txterror);
@@ -330,18 +330,18 @@ namespace KNmIctsaBD
     #region IKNmIctsa Members
 
     /// <summary>
-    /// Keeps valueA and valueB so that InicializaServer can rebuild the channel later with the same
-    /// values.
+    /// Keeps servidor and servicio so that InicializaServer can rebuild the channel later with the
+    /// same values.
     /// </summary>
-    public void Set_Appserver(string valueA, string valueB)
+    public void Set_Appserver(string servidor, string servicio)
     {
-      g_valueA = valueA;
-      g_valueB = valueB;
+      g_servidor = servidor;
+      g_servicio = servicio;
       if (com != null)
       {
         ((IClientChannel)com).Abort();
       }
-      com = new KactusDiscovery.ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+      com = new KactusDiscovery.ServiceWrapper<IAppServerService>(servidor, servicio).Channel;
     }
 
     private void OnChannelFaulted(object sender, EventArgs e)
