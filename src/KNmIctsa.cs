@@ -25,7 +25,7 @@ namespace KNmIctsaBD
     /// User-facing text for dropped sessions. Methods that do not retry append it after the
     /// exception type name instead of the raw WCF message.
     /// </summary>
-    private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+    private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
     /// <summary>
     /// The last login input and the endpoint values are cached so that InicializaServer can rebuild
     /// the channel and log in again with no help from the caller.
@@ -216,7 +216,7 @@ namespace KNmIctsaBD
       }
       catch (TimeoutException ex)
       {
-        throw new COMException(ex.GetType().FullName + Message);
+        throw new COMException(ex.GetType().FullName + MensajeInactividad);
       }
       catch (Exception ex)
       {
@@ -241,7 +241,7 @@ namespace KNmIctsaBD
       }
       catch (TimeoutException ex)
       {
-        throw new COMException(ex.GetType().FullName + Message);
+        throw new COMException(ex.GetType().FullName + MensajeInactividad);
       }
       catch (Exception ex)
       {
@@ -266,7 +266,7 @@ namespace KNmIctsaBD
       }
       catch (TimeoutException ex)
       {
-        throw new COMException(ex.GetType().FullName + Message);
+        throw new COMException(ex.GetType().FullName + MensajeInactividad);
       }
       catch (Exception ex)
       {
@@ -291,7 +291,7 @@ namespace KNmIctsaBD
       }
       catch (TimeoutException ex)
       {
-        throw new COMException(ex.GetType().FullName + Message);
+        throw new COMException(ex.GetType().FullName + MensajeInactividad);
       }
       catch (Exception ex)
       {
@@ -317,7 +317,7 @@ namespace KNmIctsaBD
       }
       catch (TimeoutException ex)
       {
-        throw new COMException(ex.GetType().FullName + Message);
+        throw new COMException(ex.GetType().FullName + MensajeInactividad);
       }
       catch (Exception ex)
       {
@@ -421,11 +421,11 @@ namespace KNmIctsaBD
       }
       catch (CommunicationException ex)
       {
-        throw new COMException(ex.GetType().FullName + Message);
+        throw new COMException(ex.GetType().FullName + MensajeInactividad);
       }
       catch (TimeoutException ex)
       {
-        throw new COMException(ex.GetType().FullName + Message);
+        throw new COMException(ex.GetType().FullName + MensajeInactividad);
       }
       catch (Exception ex)
       {
@@ -446,11 +446,11 @@ namespace KNmIctsaBD
       }
       catch (CommunicationException ex)
       {
-        throw new COMException(ex.GetType().FullName + "  " + Message);
+        throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
       }
       catch (TimeoutException ex)
       {
-        throw new COMException(ex.GetType().FullName + "  " + Message);
+        throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
       }
       catch (Exception ex)
       {
@@ -470,11 +470,11 @@ namespace KNmIctsaBD
       }
       catch (CommunicationException ex)
       {
-        throw new COMException(ex.GetType().FullName + "  " + Message);
+        throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
       }
       catch (TimeoutException ex)
       {
-        throw new COMException(ex.GetType().FullName + "  " + Message);
+        throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
       }
       catch (Exception ex)
       {
@@ -499,11 +499,11 @@ namespace KNmIctsaBD
       }
       catch (CommunicationException ex)
       {
-        throw new COMException(ex.GetType().FullName + "  " + Message);
+        throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
       }
       catch (TimeoutException ex)
       {
-        throw new COMException(ex.GetType().FullName + "  " + Message);
+        throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
       }
       catch (Exception ex)
       {
@@ -526,11 +526,11 @@ namespace KNmIctsaBD
       }
       catch (CommunicationException ex)
       {
-        throw new COMException(ex.GetType().FullName + "  " + Message);
+        throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
       }
       catch (TimeoutException ex)
       {
-        throw new COMException(ex.GetType().FullName + "  " + Message);
+        throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
       }
       catch (Exception ex)
       {
@@ -552,11 +552,11 @@ namespace KNmIctsaBD
       }
       catch (CommunicationException ex)
       {
-        throw new COMException(ex.GetType().FullName + "  " + Message);
+        throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
       }
       catch (TimeoutException ex)
       {
-        throw new COMException(ex.GetType().FullName + "  " + Message);
+        throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
       }
       catch (Exception ex)
       {
@@ -674,11 +674,11 @@ namespace KNmIctsaBD
       }
       catch (CommunicationException ex)
       {
-        throw new COMException(ex.GetType().FullName + "  " + Message);
+        throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
       }
       catch (TimeoutException ex)
       {
-        throw new COMException(ex.GetType().FullName + "  " + Message);
+        throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
       }
       catch (Exception ex)
       {
