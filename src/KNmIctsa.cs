@@ -660,9 +660,7 @@ namespace KNmIctsaBD
         object[] pDataIN_ = (object[])pDataIn;
         object[] pDataOUT_ = { };
 
-        // The int from the service is converted through ToString and int.Parse, which gives the
-        // same value.
-        int retorno = int.Parse(com.progreso(pDataIN_, out pDataOUT_, out pStError).ToString());
+        int retorno = com.progreso(pDataIN_, out pDataOUT_, out pStError);
 
         pDataOut = pDataOUT_;
 
