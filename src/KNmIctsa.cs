@@ -201,7 +201,7 @@ namespace KNmIctsaBD
 
       try
       {
-        return com.AS_DataRequest(ProviderName, (object[])Data_);
+        return com.AS_DataRequest(ProviderName, Data_);
       }
       catch (FaultException ex)
       {
@@ -212,7 +212,7 @@ namespace KNmIctsaBD
         // Only a dropped connection is retried. A timeout is reported with the session-expired
         // message.
         InicializaServer();
-        return com.AS_DataRequest(ProviderName, (object[])Data_);
+        return com.AS_DataRequest(ProviderName, Data_);
       }
       catch (TimeoutException ex)
       {
@@ -372,13 +372,13 @@ namespace KNmIctsaBD
       {
         // Connection failures during login are not thrown. They return 0 with the error text in
         // p_txtError, so callers must check p_txtError as well as the return code.
-        p_data_out = (object)0;
+        p_data_out = 0;
         p_txtError = ex.Message;
         return 0;
       }
       catch (TimeoutException ex)
       {
-        p_data_out = (object)0;
+        p_data_out = 0;
         p_txtError = ex.Message;
         return 0;
       }
@@ -410,7 +410,7 @@ namespace KNmIctsaBD
 
         // Generic does not retry. Both dropped connections and timeouts are reported with the
         // session-expired message.
-        int retorno = com.Generic((object[])Input, out Out);
+        int retorno = com.Generic(Input, out Out);
         pDataOUT = Out;
 
         return retorno;
@@ -517,8 +517,7 @@ namespace KNmIctsaBD
       try
       {
         object[] pDataIN_ = (object[])pDataIN;
-        int retorno = com.GenerarRMT(pDataIN_);
-        return retorno;
+        return com.GenerarRMT(pDataIN_);
       }
       catch (FaultException ex)
       {
@@ -635,13 +634,13 @@ namespace KNmIctsaBD
       {
         // As with ProgramLogin, connection problems come back as a 0 return with the message in
         // pStError instead of an exception.
-        pDataOut = (object)0;
+        pDataOut = 0;
         pStError = ex.Message;
         return 0;
       }
       catch (TimeoutException ex)
       {
-        pDataOut = (object)0;
+        pDataOut = 0;
         pStError = ex.Message;
         return 0;
       }
